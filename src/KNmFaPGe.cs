@@ -1,0 +1,561 @@
+namespace KNmFaPGeBD
+{
+    using System;
+    using System.Runtime.InteropServices;
+    using KactusDiscovery;
+    using Midas;
+    using KNmFaPGeBD.ServiceReference;
+
+    /// <summary>
+    /// COM-visible bridge that forwards data-provider and application calls to a sessionful WCF
+    /// service and turns service errors into COMException for COM callers.
+    /// </summary>
+    [Guid("184FA12A-FD28-4B6F-9BF4-937C070E9A6A"), ComVisible(true), ClassInterface(ClassInterfaceType.AutoDual), ProgId("KNmFaPGeBD.KNmFaPGe")]
+    public class KNmFaPGe : IAppServerBridge, IAppServer, IDisposable
+    {
+        /// <summary>
+        /// Null until Set_Appserver runs; every call before that fails with a
+        /// NullReferenceException, which the catch-all turns into a COMException.
+        /// </summary>
+        private IKNmFaPGeWCF com = null;
+        private object g_data_in;
+        private object g_data_out;
+        private string g_Txterror;
+        private string g_valueA;
+        private string g_valueB;
+        /// <summary>
+        /// Spanish message appended to timeout and communication errors so the client user is told
+        /// to log in again after the session expired.
+        /// </summary>
+        string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+
+        /// <summary>
+        /// On a dropped channel or a timeout, reconnects and applies the same delta once more.
+        /// </summary>
+        public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
+        {
+            try
+            {
+                object obj2 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                // A null result is sent back as DBNull so the COM client receives a variant it can
+                // test, not an empty reference.
+                return ((obj2 == null) ? DBNull.Value : obj2);
+            }
+            catch (System.ServiceModel.FaultException exception)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception.Message);
+            }
+            catch (System.ServiceModel.CommunicationException)
+            {
+                // The retry sits outside the try, so a second failure goes to the COM caller as a
+                // raw .NET exception, not wrapped like the other errors.
+                this.InicializaServer();
+                object obj3 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                return ((obj3 == null) ? DBNull.Value : obj3);
+            }
+            catch (System.TimeoutException)
+            {
+                this.InicializaServer();
+                object obj4 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                return ((obj4 == null) ? DBNull.Value : obj4);
+            }
+            catch (Exception exception2)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception2.GetType().FullName + exception2.Message);
+            }
+        }
+
+        public object AS_DataRequest(string ProviderName, object Data)
+        {
+            object[] objArray;
+            // A DBNull input becomes a one-element array holding an empty string, because the
+            // contract takes object[]. Any other non-array value throws an InvalidCastException,
+            // reported through the catch-all.
+            if (!(Data is DBNull))
+            {
+                objArray = (object[])Data;
+            }
+            else
+            {
+                objArray = new object[] { "" };
+            }
+            try
+            {
+                return this.com.AS_DataRequest(ProviderName, objArray);
+            }
+            catch (System.ServiceModel.FaultException exception)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception.Message);
+            }
+            catch (System.ServiceModel.CommunicationException)
+            {
+                this.InicializaServer();
+                return this.com.AS_DataRequest(ProviderName, objArray);
+            }
+            catch (System.TimeoutException exception2)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception2.GetType().FullName + this.Message);
+            }
+            catch (Exception exception3)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception3.GetType().FullName + exception3.Message);
+            }
+        }
+
+        /// <summary>
+        /// No reconnect here. A dropped channel is reported to the caller as a COMException.
+        /// </summary>
+        public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)
+        {
+            try
+            {
+                this.com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
+            }
+            catch (System.ServiceModel.FaultException exception)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception.Message);
+            }
+            catch (System.ServiceModel.CommunicationException exception1)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception1.Message);
+            }
+            catch (System.TimeoutException exception2)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception2.GetType().FullName + this.Message);
+            }
+            catch (Exception exception3)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception3.GetType().FullName + exception3.Message);
+            }
+        }
+
+        public object AS_GetParams(string ProviderName, ref object OwnerData)
+        {
+            try
+            {
+                return this.com.AS_GetParams(ProviderName, ref OwnerData);
+            }
+            catch (System.ServiceModel.FaultException exception)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception.Message);
+            }
+            catch (System.ServiceModel.CommunicationException)
+            {
+                this.InicializaServer();
+                return this.com.AS_GetParams(ProviderName, ref OwnerData);
+            }
+            catch (System.TimeoutException exception2)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception2.GetType().FullName + this.Message);
+            }
+            catch (Exception exception3)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception3.GetType().FullName + exception3.Message);
+            }
+        }
+
+        public object AS_GetProviderNames()
+        {
+            try
+            {
+                return this.com.AS_GetProviderNames();
+            }
+            catch (System.ServiceModel.FaultException exception)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception.Message);
+            }
+            catch (System.ServiceModel.CommunicationException)
+            {
+                this.InicializaServer();
+                return this.com.AS_GetProviderNames();
+            }
+            catch (System.TimeoutException exception2)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception2.GetType().FullName + this.Message);
+            }
+            catch (Exception exception3)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception3.GetType().FullName + exception3.Message);
+            }
+        }
+
+        public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData)
+        {
+            // A null CommandText is sent as an empty string and a DBNull Params as a single
+            // empty-string element, so the request never carries null values.
+            if (CommandText == null)
+            {
+                CommandText = "";
+            }
+            if (Params is DBNull)
+            {
+                Params = "";
+            }
+            object[] objArray = null;
+            // A single non-array parameter is wrapped in a one-element array to fit the object[]
+            // contract.
+            if ((Params is object[]) && !(Params is DBNull))
+            {
+                objArray = (object[])Params;
+            }
+            else
+            {
+                objArray = new object[] { Params };
+            }
+            try
+            {
+                object obj2 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objArray, ref OwnerData);
+                // Params is reset to an empty string after a successful call. The values the
+                // service returns by ref in objArray are not passed back to the caller.
+                Params = "";
+                return obj2;
+            }
+            catch (System.ServiceModel.FaultException exception)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception.Message);
+            }
+            catch (System.ServiceModel.CommunicationException)
+            {
+                this.InicializaServer();
+                object obj3 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objArray, ref OwnerData);
+                Params = "";
+                return obj3;
+            }
+            catch (System.TimeoutException)
+            {
+                // Unlike most other calls, a timeout here reconnects and retries instead of
+                // reporting the inactivity message.
+                this.InicializaServer();
+                object obj4 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objArray, ref OwnerData);
+                Params = "";
+                return obj4;
+            }
+            catch (Exception exception2)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception2.GetType().FullName + exception2.Message);
+            }
+        }
+
+        public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
+        {
+            try
+            {
+                return this.com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+            }
+            catch (System.ServiceModel.FaultException exception)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception.Message);
+            }
+            catch (System.ServiceModel.CommunicationException)
+            {
+                this.InicializaServer();
+                return this.com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+            }
+            catch (System.TimeoutException exception2)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception2.GetType().FullName + this.Message);
+            }
+            catch (Exception exception3)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception3.GetType().FullName + exception3.Message);
+            }
+        }
+
+        #region implementacion de la interface
+        /// <summary>
+        /// Rebuilds the channel with the last endpoint values, then replays the last login input.
+        /// The contract requires a session, so a new channel has no login state until ProgramLogin
+        /// runs again. A login result of 1 is raised as a COMException carrying the server's error
+        /// text.
+        /// </summary>
+        private void InicializaServer()
+        {
+            this.Set_Appserver(this.g_valueA, this.g_valueB);
+            // ProgramLogin returns 0 on communication or timeout errors, so a reconnect that fails
+            // this way does not throw here. The retry that follows then runs on the new channel.
+            if (this.ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror) == 1)
+            {
+                throw new System.Runtime.InteropServices.COMException(this.g_Txterror);
+            }
+        }
+
+        /// <summary>
+        /// Stores the endpoint values for reconnects. It replaces the channel without closing the
+        /// previous one.
+        /// </summary>
+        public void Set_Appserver(string valueA, string valueB)
+        {
+            this.g_valueA = valueA;
+            this.g_valueB = valueB;
+            ServiceWrapper<IKNmFaPGeWCF> wrapper = new ServiceWrapper<IKNmFaPGeWCF>(valueA, valueB);
+            this.com = wrapper.Channel;
+
+        }
+
+        /// <summary>
+        /// Empty, and not subscribed anywhere in this class.
+        /// </summary>
+        private void OnChannelFaulted(object sender, EventArgs e)
+        {
+        }
+
+        public DateTime BuscarFechaServidor()
+        {
+            try
+            {
+                return this.com.BuscarFechaServidor();
+            }
+            catch (System.ServiceModel.FaultException exception)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception.Message);
+            }
+            catch (System.ServiceModel.CommunicationException exception2)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception2.GetType().FullName + "  " + this.Message);
+            }
+            catch (System.TimeoutException exception3)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception3.GetType().FullName + "  " + this.Message);
+            }
+            catch (Exception exception4)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception4.GetType().FullName + "  " + exception4.Message);
+            }
+        }
+
+        public void ActualizarSalidas(string pStCodProg)
+        {
+            try
+            {
+                this.com.ActualizarSalidas(pStCodProg);
+            }
+            catch (System.ServiceModel.FaultException exception)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception.Message);
+            }
+            catch (System.ServiceModel.CommunicationException exception2)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception2.GetType().FullName + "  " + this.Message);
+            }
+            catch (System.TimeoutException exception3)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception3.GetType().FullName + "  " + this.Message);
+            }
+            catch (Exception exception4)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception4.GetType().FullName + "  " + exception4.Message);
+            }
+        }
+
+        public void BuscarPathProgramaArreglo(object pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object pDataOUT)
+        {
+            try
+            {
+                object[] objArray;
+                // A non-array argument fails the cast inside the try and is reported through the
+                // catch-all.
+                object[] pArrPrograma2 = (object[])pArrPrograma;
+                this.com.BuscarPathProgramaArreglo(pArrPrograma2, pStParams, pStTipUsua, pStCodUsua, out objArray);
+                pDataOUT = objArray;
+            }
+            catch (System.ServiceModel.FaultException exception)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception.Message);
+            }
+            catch (System.ServiceModel.CommunicationException exception2)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception2.GetType().FullName + "  " + this.Message);
+            }
+            catch (System.TimeoutException exception3)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception3.GetType().FullName + "  " + this.Message);
+            }
+            catch (Exception exception4)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception4.GetType().FullName + "  " + exception4.Message);
+            }
+        }
+
+        public int Generic(object pDataIN, out object pDataOUT)
+        {
+            object[] objArray = null;
+            if (pDataIN is DBNull)
+            {
+                objArray = new object[] { "" };
+            }
+            else
+            {
+                objArray = (object[])pDataIN;
+            }
+            try
+            {
+                object[] objArray2;
+                int num2 = this.com.Generic(objArray, out objArray2);
+                pDataOUT = objArray2;
+                return num2;
+            }
+            catch (System.ServiceModel.FaultException exception)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception.Message);
+            }
+            catch (System.ServiceModel.CommunicationException exception2)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception2.GetType().FullName + this.Message);
+            }
+            catch (System.TimeoutException exception3)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception3.GetType().FullName + this.Message);
+            }
+            catch (Exception exception4)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception4.GetType().FullName + exception4.Message);
+            }
+        }
+
+        public int GenerarRMT(object pDataIN)
+        {
+            try
+            {
+                object[] pDataIN2 = (object[])pDataIN;
+                int num2 = this.com.GenerarRMT(pDataIN2);
+                return num2;
+            }
+            catch (System.ServiceModel.FaultException exception)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception.Message);
+            }
+            catch (System.ServiceModel.CommunicationException exception2)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception2.GetType().FullName + "  " + this.Message);
+            }
+            catch (System.TimeoutException exception3)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception3.GetType().FullName + "  " + this.Message);
+            }
+            catch (Exception exception4)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception4.GetType().FullName + "  " + exception4.Message);
+            }
+        }
+
+        public void AsignaEmpresa(object pDataIN)
+        {
+            try
+            {
+                object[] pDataIN2 = (object[])pDataIN;
+                this.com.AsignaEmpresa(pDataIN2);
+            }
+            catch (System.ServiceModel.FaultException exception)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception.Message);
+            }
+            catch (System.ServiceModel.CommunicationException exception2)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception2.GetType().FullName + "  " + this.Message);
+            }
+            catch (System.TimeoutException exception3)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception3.GetType().FullName + "  " + this.Message);
+            }
+            catch (Exception exception4)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception4.GetType().FullName + "  " + exception4.Message);
+            }
+        }
+
+        public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
+        {
+            try
+            {
+                object[] objArray;
+                object[] objArray3 = (object[])pDataIN;
+                int num2 = this.com.EjecutarSQL(objArray3, out objArray, out pStError);
+                pDataOUT = objArray;
+                return num2;
+            }
+            catch (System.ServiceModel.FaultException exception)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception.Message);
+            }
+            catch (System.ServiceModel.CommunicationException)
+            {
+                // The input is cast again here because the variable declared in the try is out of
+                // scope in this catch block.
+                this.InicializaServer();
+                object[] objArray2;
+                object[] objArray4 = (object[])pDataIN;
+                int num3 = this.com.EjecutarSQL(objArray4, out objArray2, out pStError);
+                pDataOUT = objArray2;
+                return num3;
+            }
+            catch (System.TimeoutException)
+            {
+                this.InicializaServer();
+                object[] objArray5;
+                object[] objArray7 = (object[])pDataIN;
+                int num4 = this.com.EjecutarSQL(objArray7, out objArray5, out pStError);
+                pDataOUT = objArray5;
+                return num4;
+            }
+            catch (Exception exception2)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception2.GetType().FullName + "  " + exception2.Message);
+            }
+        }
+
+        public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
+        {
+            try
+            {
+                // The input is saved before the call so InicializaServer can repeat the login
+                // after a reconnect, even if this attempt fails.
+                this.g_data_in = p_data_in;
+                object[] pDataIN = (object[])p_data_in;
+                object[] objArray;
+                int num = this.com.ProgramLogin(pDataIN, out objArray, out p_txtError);
+                p_data_out = objArray;
+                return num;
+            }
+            catch (System.ServiceModel.FaultException exception)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception.Message);
+            }
+            catch (System.ServiceModel.CommunicationException exception2)
+            {
+                // Communication and timeout failures do not throw. They return 0 with the
+                // exception text in p_txtError and the integer 0 in p_data_out.
+                p_data_out = 0;
+                p_txtError = exception2.Message;
+                return 0;
+            }
+            catch (System.TimeoutException exception3)
+            {
+                p_data_out = 0;
+                p_txtError = exception3.Message;
+                return 0;
+            }
+            catch (Exception exception4)
+            {
+                throw new System.Runtime.InteropServices.COMException(exception4.Message);
+            }
+        }
+
+        /// <summary>
+        /// A faulted channel can only be aborted; calling Close on it would throw. Only the current
+        /// channel is released.
+        /// </summary>
+        public void Dispose()
+        {
+            if (this.com != null)
+            {
+                if (((System.ServiceModel.IClientChannel)this.com).State == System.ServiceModel.CommunicationState.Faulted)
+                {
+                    ((System.ServiceModel.IClientChannel)this.com).Abort();
+                    return;
+                }
+                ((System.ServiceModel.IClientChannel)this.com).Close();
+            }
+        }
+        #endregion
+    }
+}
