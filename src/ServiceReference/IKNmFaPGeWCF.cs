@@ -19,6 +19,7 @@ namespace KNmFaPGeBD.ServiceReference {
         object AS_DataRequest(string ProviderName, object[] Data);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmFaPGeWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKNmFaPGeWCF/AS_GetProviderNamesResponse")]
+        [System.ServiceModel.ServiceKnownType(typeof(object[]))]
         object AS_GetProviderNames();
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmFaPGeWCF/AS_GetParams", ReplyAction="http://kactus/IKNmFaPGeWCF/AS_GetParamsResponse")]
