@@ -66,7 +66,7 @@ namespace AppServer
             {
                 return Message.CreateMessage(request.Version, MessageFault.CreateFault(FaultCode.CreateSenderFaultCode(null), e.InnerException.Message), null);
             }
-            return Message.CreateMessage(request.Version, action + "Response", new Respuesta(nombre, metodo, valores, resultado));
+            return Message.CreateMessage(request.Version, action + "Response", new Respuesta(metodo, valores, resultado));
         }
 
         private static DataContractSerializer Serializador(ParameterInfo parametro, string nombre)
@@ -91,14 +91,12 @@ namespace AppServer
         /// </summary>
         private class Respuesta : BodyWriter
         {
-            private readonly string nombre;
             private readonly MethodInfo metodo;
             private readonly object[] valores;
             private readonly object resultado;
 
-            public Respuesta(string nombre, MethodInfo metodo, object[] valores, object resultado) : base(true)
+            public Respuesta(MethodInfo metodo, object[] valores, object resultado) : base(true)
             {
-                this.nombre = nombre;
                 this.metodo = metodo;
                 this.valores = valores;
                 this.resultado = resultado;
@@ -106,10 +104,10 @@ namespace AppServer
 
             protected override void OnWriteBodyContents(XmlDictionaryWriter writer)
             {
-                writer.WriteStartElement(this.nombre + "Response", Ns);
+                writer.WriteStartElement(this.metodo.Name + "Response", Ns);
                 if (this.metodo.ReturnType != typeof(void))
                 {
-                    Serializador(this.metodo.ReturnParameter, this.nombre + "Result").WriteObject(writer, this.resultado);
+                    Serializador(this.metodo.ReturnParameter, this.metodo.Name + "Result").WriteObject(writer, this.resultado);
                 }
                 ParameterInfo[] parametros = this.metodo.GetParameters();
                 for (int i = 0; i < parametros.Length; i++)
