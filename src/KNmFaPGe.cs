@@ -30,7 +30,8 @@ namespace KNmFaPGeBD
         string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         /// <summary>
-        /// On a dropped channel or a timeout, reconnects and applies the same delta once more.
+        /// On a dropped channel, reconnects and applies the same delta once more. A timeout is
+        /// reported instead, as the server may have applied the delta already.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -53,11 +54,9 @@ namespace KNmFaPGeBD
                 object obj3 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return ((obj3 == null) ? DBNull.Value : obj3);
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException exception3)
             {
-                this.InicializaServer();
-                object obj4 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return ((obj4 == null) ? DBNull.Value : obj4);
+                throw new System.Runtime.InteropServices.COMException(exception3.GetType().FullName + this.Message);
             }
             catch (Exception exception2)
             {
@@ -67,20 +66,20 @@ namespace KNmFaPGeBD
 
         public object AS_DataRequest(string ProviderName, object Data)
         {
-            object[] objArray;
-            // A DBNull input becomes a one-element array holding an empty string, because the
-            // contract takes object[]. Any other non-array value throws an InvalidCastException,
-            // reported through the catch-all.
-            if (!(Data is DBNull))
-            {
-                objArray = (object[])Data;
-            }
-            else
-            {
-                objArray = new object[] { "" };
-            }
+            object[] objArray = null;
             try
             {
+                // A DBNull input becomes a one-element array holding an empty string, because the
+                // contract takes object[]. Any other non-array value throws an InvalidCastException,
+                // reported through the catch-all.
+                if (!(Data is DBNull))
+                {
+                    objArray = (object[])Data;
+                }
+                else
+                {
+                    objArray = new object[] { "" };
+                }
                 return this.com.AS_DataRequest(ProviderName, objArray);
             }
             catch (System.ServiceModel.FaultException exception)
@@ -263,13 +262,15 @@ namespace KNmFaPGeBD
 
         #region implementacion de la interface
         /// <summary>
-        /// Rebuilds the channel with the last endpoint values, then replays the last login input.
+        /// Aborts the broken channel and rebuilds it with the last endpoint values, then replays the
+        /// last login input.
         /// The contract requires a session, so a new channel has no login state until ProgramLogin
         /// runs again. A login result of 1 is raised as a COMException carrying the server's error
         /// text.
         /// </summary>
         private void InicializaServer()
         {
+            ((System.ServiceModel.IClientChannel)this.com).Abort();
             this.Set_Appserver(this.g_valueA, this.g_valueB);
             // ProgramLogin returns 0 on communication or timeout errors, so a reconnect that fails
             // this way does not throw here. The retry that follows then runs on the new channel.
@@ -378,17 +379,17 @@ namespace KNmFaPGeBD
 
         public int Generic(object pDataIN, out object pDataOUT)
         {
-            object[] objArray = null;
-            if (pDataIN is DBNull)
-            {
-                objArray = new object[] { "" };
-            }
-            else
-            {
-                objArray = (object[])pDataIN;
-            }
             try
             {
+                object[] objArray = null;
+                if (pDataIN is DBNull)
+                {
+                    objArray = new object[] { "" };
+                }
+                else
+                {
+                    objArray = (object[])pDataIN;
+                }
                 object[] objArray2;
                 int num2 = this.com.Generic(objArray, out objArray2);
                 pDataOUT = objArray2;
@@ -488,14 +489,9 @@ namespace KNmFaPGeBD
                 pDataOUT = objArray2;
                 return num3;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException exception3)
             {
-                this.InicializaServer();
-                object[] objArray5;
-                object[] objArray7 = (object[])pDataIN;
-                int num4 = this.com.EjecutarSQL(objArray7, out objArray5, out pStError);
-                pDataOUT = objArray5;
-                return num4;
+                throw new System.Runtime.InteropServices.COMException(exception3.GetType().FullName + "  " + this.Message);
             }
             catch (Exception exception2)
             {

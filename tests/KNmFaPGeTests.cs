@@ -1,7 +1,10 @@
 namespace KNmFaPGeBD.Tests
 {
     using System;
+    using System.Reflection;
     using System.Runtime.InteropServices;
+    using System.ServiceModel;
+    using System.Threading.Tasks;
     using Midas;
     using Xunit;
 
@@ -178,6 +181,46 @@ namespace KNmFaPGeBD.Tests
             string error;
             Assert.Equal(1, bridge.EjecutarSQL(new object[] { "SELECT 1" }, out salida, out error));
             bridge.Dispose();
+        }
+
+        /// <summary>
+        /// The paused server still applies a call that timed out once it resumes, so the bridge
+        /// must report the timeout, not send the call again. Mono may leave a session opened before
+        /// it has tried to answer such a call on the closed connection unanswered; it tells that try
+        /// by a "Dropped Connection" line, so each step waits for that line.
+        /// </summary>
+        [Fact]
+        public async Task AnUpdateOrStatementThatTimesOutIsNotSentAgain()
+        {
+            KNmFaPGe bridge = KNmFaPGeTests.Ingresar(this.servidor.Puerto);
+            object ownerData = null;
+            int errores;
+            Task reanudado = this.Pausar(bridge);
+            COMException excepcion = Assert.Throws<COMException>(() => bridge.AS_ApplyUpdates("Pedidos", new object[] { "uno" }, 0, out errores, ref ownerData));
+            Assert.StartsWith("System.TimeoutException", excepcion.Message);
+            await reanudado;
+            this.servidor.EsperarLinea("Dropped Connection");
+            object parametros = DBNull.Value;
+            int registros;
+            Assert.Equal(new object[] { "uno" }, (object[])bridge.AS_GetRecords("Pedidos", -1, out registros, 0, null, ref parametros, ref ownerData));
+            reanudado = this.Pausar(bridge);
+            object salida;
+            string error;
+            Assert.Throws<COMException>(() => bridge.EjecutarSQL(new object[] { "UPDATE PEDIDOS SET ESTADO = 2" }, out salida, out error));
+            await reanudado;
+            this.servidor.EsperarLinea("Dropped Connection", 2);
+            bridge.Dispose();
+        }
+
+        /// <summary>
+        /// Makes the bridge's channel time out after one second, and pauses the server for three.
+        /// </summary>
+        private Task Pausar(KNmFaPGe bridge)
+        {
+            IContextChannel canal = (IContextChannel)typeof(KNmFaPGe).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(bridge);
+            canal.OperationTimeout = TimeSpan.FromSeconds(1);
+            this.servidor.Senal("STOP");
+            return Task.Delay(3000).ContinueWith(tarea => this.servidor.Senal("CONT"));
         }
     }
 }

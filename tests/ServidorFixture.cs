@@ -67,15 +67,15 @@ namespace KNmFaPGeBD.Tests
         }
 
         /// <summary>
-        /// Waits until the server has printed a line holding <paramref name="texto"/>.
+        /// Waits until the server has printed <paramref name="veces"/> lines holding <paramref name="texto"/>.
         /// </summary>
-        public void EsperarLinea(string texto)
+        public void EsperarLinea(string texto, int veces = 1)
         {
             for (int i = 0; i < 300; i++)
             {
                 lock (this.lineas)
                 {
-                    if (this.lineas.Any(linea => linea != null && linea.Contains(texto)))
+                    if (this.lineas.Count(linea => linea != null && linea.Contains(texto)) >= veces)
                     {
                         return;
                     }
@@ -92,6 +92,14 @@ namespace KNmFaPGeBD.Tests
         {
             this.proceso.Kill();
             this.proceso.WaitForExit();
+        }
+
+        /// <summary>
+        /// Pauses (STOP) or resumes (CONT) the server's process.
+        /// </summary>
+        public void Senal(string senal)
+        {
+            Process.Start("kill", "-" + senal + " " + this.proceso.Id).WaitForExit();
         }
 
         public void Dispose()
