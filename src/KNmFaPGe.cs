@@ -37,10 +37,10 @@ namespace KNmFaPGeBD
         {
             try
             {
-                object obj2 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object result = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null result is sent back as DBNull so the COM client receives a variant it can
                 // test, not an empty reference.
-                return ((obj2 == null) ? DBNull.Value : obj2);
+                return ((result == null) ? DBNull.Value : result);
             }
             catch (System.ServiceModel.FaultException exception)
             {
@@ -51,22 +51,22 @@ namespace KNmFaPGeBD
                 // The retry sits outside the try, so a second failure goes to the COM caller as a
                 // raw .NET exception, not wrapped like the other errors.
                 this.InicializaServer();
-                object obj3 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return ((obj3 == null) ? DBNull.Value : obj3);
+                object result = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                return ((result == null) ? DBNull.Value : result);
             }
-            catch (System.TimeoutException exception3)
+            catch (System.TimeoutException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception3.GetType().FullName + this.Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + this.Message);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception2.GetType().FullName + exception2.Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + exception.Message);
             }
         }
 
         public object AS_DataRequest(string ProviderName, object Data)
         {
-            object[] objArray = null;
+            object[] dataArray = null;
             try
             {
                 // A DBNull input becomes a one-element array holding an empty string, because the
@@ -74,13 +74,13 @@ namespace KNmFaPGeBD
                 // reported through the catch-all.
                 if (!(Data is DBNull))
                 {
-                    objArray = (object[])Data;
+                    dataArray = (object[])Data;
                 }
                 else
                 {
-                    objArray = new object[] { "" };
+                    dataArray = new object[] { "" };
                 }
-                return this.com.AS_DataRequest(ProviderName, objArray);
+                return this.com.AS_DataRequest(ProviderName, dataArray);
             }
             catch (System.ServiceModel.FaultException exception)
             {
@@ -89,15 +89,15 @@ namespace KNmFaPGeBD
             catch (System.ServiceModel.CommunicationException)
             {
                 this.InicializaServer();
-                return this.com.AS_DataRequest(ProviderName, objArray);
+                return this.com.AS_DataRequest(ProviderName, dataArray);
             }
-            catch (System.TimeoutException exception2)
+            catch (System.TimeoutException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception2.GetType().FullName + this.Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + this.Message);
             }
-            catch (Exception exception3)
+            catch (Exception exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception3.GetType().FullName + exception3.Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + exception.Message);
             }
         }
 
@@ -114,17 +114,17 @@ namespace KNmFaPGeBD
             {
                 throw new System.Runtime.InteropServices.COMException(exception.Message);
             }
-            catch (System.ServiceModel.CommunicationException exception1)
+            catch (System.ServiceModel.CommunicationException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception1.Message);
+                throw new System.Runtime.InteropServices.COMException(exception.Message);
             }
-            catch (System.TimeoutException exception2)
+            catch (System.TimeoutException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception2.GetType().FullName + this.Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + this.Message);
             }
-            catch (Exception exception3)
+            catch (Exception exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception3.GetType().FullName + exception3.Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + exception.Message);
             }
         }
 
@@ -143,13 +143,13 @@ namespace KNmFaPGeBD
                 this.InicializaServer();
                 return this.com.AS_GetParams(ProviderName, ref OwnerData);
             }
-            catch (System.TimeoutException exception2)
+            catch (System.TimeoutException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception2.GetType().FullName + this.Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + this.Message);
             }
-            catch (Exception exception3)
+            catch (Exception exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception3.GetType().FullName + exception3.Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + exception.Message);
             }
         }
 
@@ -168,13 +168,13 @@ namespace KNmFaPGeBD
                 this.InicializaServer();
                 return this.com.AS_GetProviderNames();
             }
-            catch (System.TimeoutException exception2)
+            catch (System.TimeoutException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception2.GetType().FullName + this.Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + this.Message);
             }
-            catch (Exception exception3)
+            catch (Exception exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception3.GetType().FullName + exception3.Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + exception.Message);
             }
         }
 
@@ -190,24 +190,24 @@ namespace KNmFaPGeBD
             {
                 Params = "";
             }
-            object[] objArray = null;
+            object[] paramsArray = null;
             // A single non-array parameter is wrapped in a one-element array to fit the object[]
             // contract.
             if ((Params is object[]) && !(Params is DBNull))
             {
-                objArray = (object[])Params;
+                paramsArray = (object[])Params;
             }
             else
             {
-                objArray = new object[] { Params };
+                paramsArray = new object[] { Params };
             }
             try
             {
-                object obj2 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objArray, ref OwnerData);
+                object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref paramsArray, ref OwnerData);
                 // Params is reset to an empty string after a successful call. The values the
-                // service returns by ref in objArray are not passed back to the caller.
+                // service returns by ref in paramsArray are not passed back to the caller.
                 Params = "";
-                return obj2;
+                return result;
             }
             catch (System.ServiceModel.FaultException exception)
             {
@@ -216,22 +216,22 @@ namespace KNmFaPGeBD
             catch (System.ServiceModel.CommunicationException)
             {
                 this.InicializaServer();
-                object obj3 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objArray, ref OwnerData);
+                object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref paramsArray, ref OwnerData);
                 Params = "";
-                return obj3;
+                return result;
             }
             catch (System.TimeoutException)
             {
                 // Unlike most other calls, a timeout here reconnects and retries instead of
                 // reporting the inactivity message.
                 this.InicializaServer();
-                object obj4 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objArray, ref OwnerData);
+                object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref paramsArray, ref OwnerData);
                 Params = "";
-                return obj4;
+                return result;
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception2.GetType().FullName + exception2.Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + exception.Message);
             }
         }
 
@@ -250,13 +250,13 @@ namespace KNmFaPGeBD
                 this.InicializaServer();
                 return this.com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
-            catch (System.TimeoutException exception2)
+            catch (System.TimeoutException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception2.GetType().FullName + this.Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + this.Message);
             }
-            catch (Exception exception3)
+            catch (Exception exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception3.GetType().FullName + exception3.Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + exception.Message);
             }
         }
 
@@ -310,17 +310,17 @@ namespace KNmFaPGeBD
             {
                 throw new System.Runtime.InteropServices.COMException(exception.Message);
             }
-            catch (System.ServiceModel.CommunicationException exception2)
+            catch (System.ServiceModel.CommunicationException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception2.GetType().FullName + "  " + this.Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + this.Message);
             }
-            catch (System.TimeoutException exception3)
+            catch (System.TimeoutException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception3.GetType().FullName + "  " + this.Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + this.Message);
             }
-            catch (Exception exception4)
+            catch (Exception exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception4.GetType().FullName + "  " + exception4.Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + exception.Message);
             }
         }
 
@@ -334,17 +334,17 @@ namespace KNmFaPGeBD
             {
                 throw new System.Runtime.InteropServices.COMException(exception.Message);
             }
-            catch (System.ServiceModel.CommunicationException exception2)
+            catch (System.ServiceModel.CommunicationException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception2.GetType().FullName + "  " + this.Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + this.Message);
             }
-            catch (System.TimeoutException exception3)
+            catch (System.TimeoutException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception3.GetType().FullName + "  " + this.Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + this.Message);
             }
-            catch (Exception exception4)
+            catch (Exception exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception4.GetType().FullName + "  " + exception4.Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + exception.Message);
             }
         }
 
@@ -352,28 +352,28 @@ namespace KNmFaPGeBD
         {
             try
             {
-                object[] objArray;
+                object[] dataOut;
                 // A non-array argument fails the cast inside the try and is reported through the
                 // catch-all.
                 object[] pArrPrograma2 = (object[])pArrPrograma;
-                this.com.BuscarPathProgramaArreglo(pArrPrograma2, pStParams, pStTipUsua, pStCodUsua, out objArray);
-                pDataOUT = objArray;
+                this.com.BuscarPathProgramaArreglo(pArrPrograma2, pStParams, pStTipUsua, pStCodUsua, out dataOut);
+                pDataOUT = dataOut;
             }
             catch (System.ServiceModel.FaultException exception)
             {
                 throw new System.Runtime.InteropServices.COMException(exception.Message);
             }
-            catch (System.ServiceModel.CommunicationException exception2)
+            catch (System.ServiceModel.CommunicationException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception2.GetType().FullName + "  " + this.Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + this.Message);
             }
-            catch (System.TimeoutException exception3)
+            catch (System.TimeoutException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception3.GetType().FullName + "  " + this.Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + this.Message);
             }
-            catch (Exception exception4)
+            catch (Exception exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception4.GetType().FullName + "  " + exception4.Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + exception.Message);
             }
         }
 
@@ -381,35 +381,35 @@ namespace KNmFaPGeBD
         {
             try
             {
-                object[] objArray = null;
+                object[] dataIn = null;
                 if (pDataIN is DBNull)
                 {
-                    objArray = new object[] { "" };
+                    dataIn = new object[] { "" };
                 }
                 else
                 {
-                    objArray = (object[])pDataIN;
+                    dataIn = (object[])pDataIN;
                 }
-                object[] objArray2;
-                int num2 = this.com.Generic(objArray, out objArray2);
-                pDataOUT = objArray2;
-                return num2;
+                object[] dataOut;
+                int result = this.com.Generic(dataIn, out dataOut);
+                pDataOUT = dataOut;
+                return result;
             }
             catch (System.ServiceModel.FaultException exception)
             {
                 throw new System.Runtime.InteropServices.COMException(exception.Message);
             }
-            catch (System.ServiceModel.CommunicationException exception2)
+            catch (System.ServiceModel.CommunicationException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception2.GetType().FullName + this.Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + this.Message);
             }
-            catch (System.TimeoutException exception3)
+            catch (System.TimeoutException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception3.GetType().FullName + this.Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + this.Message);
             }
-            catch (Exception exception4)
+            catch (Exception exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception4.GetType().FullName + exception4.Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + exception.Message);
             }
         }
 
@@ -418,24 +418,24 @@ namespace KNmFaPGeBD
             try
             {
                 object[] pDataIN2 = (object[])pDataIN;
-                int num2 = this.com.GenerarRMT(pDataIN2);
-                return num2;
+                int result = this.com.GenerarRMT(pDataIN2);
+                return result;
             }
             catch (System.ServiceModel.FaultException exception)
             {
                 throw new System.Runtime.InteropServices.COMException(exception.Message);
             }
-            catch (System.ServiceModel.CommunicationException exception2)
+            catch (System.ServiceModel.CommunicationException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception2.GetType().FullName + "  " + this.Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + this.Message);
             }
-            catch (System.TimeoutException exception3)
+            catch (System.TimeoutException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception3.GetType().FullName + "  " + this.Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + this.Message);
             }
-            catch (Exception exception4)
+            catch (Exception exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception4.GetType().FullName + "  " + exception4.Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + exception.Message);
             }
         }
 
@@ -450,17 +450,17 @@ namespace KNmFaPGeBD
             {
                 throw new System.Runtime.InteropServices.COMException(exception.Message);
             }
-            catch (System.ServiceModel.CommunicationException exception2)
+            catch (System.ServiceModel.CommunicationException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception2.GetType().FullName + "  " + this.Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + this.Message);
             }
-            catch (System.TimeoutException exception3)
+            catch (System.TimeoutException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception3.GetType().FullName + "  " + this.Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + this.Message);
             }
-            catch (Exception exception4)
+            catch (Exception exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception4.GetType().FullName + "  " + exception4.Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + exception.Message);
             }
         }
 
@@ -468,11 +468,11 @@ namespace KNmFaPGeBD
         {
             try
             {
-                object[] objArray;
+                object[] dataOut;
                 object[] objArray3 = (object[])pDataIN;
-                int num2 = this.com.EjecutarSQL(objArray3, out objArray, out pStError);
-                pDataOUT = objArray;
-                return num2;
+                int result = this.com.EjecutarSQL(objArray3, out dataOut, out pStError);
+                pDataOUT = dataOut;
+                return result;
             }
             catch (System.ServiceModel.FaultException exception)
             {
@@ -483,19 +483,19 @@ namespace KNmFaPGeBD
                 // The input is cast again here because the variable declared in the try is out of
                 // scope in this catch block.
                 this.InicializaServer();
-                object[] objArray2;
+                object[] dataOut;
                 object[] objArray4 = (object[])pDataIN;
-                int num3 = this.com.EjecutarSQL(objArray4, out objArray2, out pStError);
-                pDataOUT = objArray2;
-                return num3;
+                int result = this.com.EjecutarSQL(objArray4, out dataOut, out pStError);
+                pDataOUT = dataOut;
+                return result;
             }
-            catch (System.TimeoutException exception3)
+            catch (System.TimeoutException exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception3.GetType().FullName + "  " + this.Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + this.Message);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception2.GetType().FullName + "  " + exception2.Message);
+                throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + exception.Message);
             }
         }
 
@@ -507,32 +507,32 @@ namespace KNmFaPGeBD
                 // after a reconnect, even if this attempt fails.
                 this.g_data_in = p_data_in;
                 object[] pDataIN = (object[])p_data_in;
-                object[] objArray;
-                int num = this.com.ProgramLogin(pDataIN, out objArray, out p_txtError);
-                p_data_out = objArray;
-                return num;
+                object[] dataOut;
+                int result = this.com.ProgramLogin(pDataIN, out dataOut, out p_txtError);
+                p_data_out = dataOut;
+                return result;
             }
             catch (System.ServiceModel.FaultException exception)
             {
                 throw new System.Runtime.InteropServices.COMException(exception.Message);
             }
-            catch (System.ServiceModel.CommunicationException exception2)
+            catch (System.ServiceModel.CommunicationException exception)
             {
                 // Communication and timeout failures do not throw. They return 0 with the
                 // exception text in p_txtError and the integer 0 in p_data_out.
                 p_data_out = 0;
-                p_txtError = exception2.Message;
+                p_txtError = exception.Message;
                 return 0;
             }
-            catch (System.TimeoutException exception3)
+            catch (System.TimeoutException exception)
             {
                 p_data_out = 0;
-                p_txtError = exception3.Message;
+                p_txtError = exception.Message;
                 return 0;
             }
-            catch (Exception exception4)
+            catch (Exception exception)
             {
-                throw new System.Runtime.InteropServices.COMException(exception4.Message);
+                throw new System.Runtime.InteropServices.COMException(exception.Message);
             }
         }
 
