@@ -190,10 +190,10 @@ namespace KNmFaPGeBD
             {
                 Params = "";
             }
-            object[] paramsArray = null;
+            object[] paramsArray;
             // A single non-array parameter is wrapped in a one-element array to fit the object[]
             // contract.
-            if ((Params is object[]) && !(Params is DBNull))
+            if (Params is object[])
             {
                 paramsArray = (object[])Params;
             }
@@ -288,9 +288,7 @@ namespace KNmFaPGeBD
         {
             this.g_valueA = valueA;
             this.g_valueB = valueB;
-            ServiceWrapper<IKNmFaPGeWCF> wrapper = new ServiceWrapper<IKNmFaPGeWCF>(valueA, valueB);
-            this.com = wrapper.Channel;
-
+            this.com = new ServiceWrapper<IKNmFaPGeWCF>(valueA, valueB).Channel;
         }
 
         /// <summary>
@@ -355,8 +353,7 @@ namespace KNmFaPGeBD
                 object[] dataOut;
                 // A non-array argument fails the cast inside the try and is reported through the
                 // catch-all.
-                object[] pArrPrograma2 = (object[])pArrPrograma;
-                this.com.BuscarPathProgramaArreglo(pArrPrograma2, pStParams, pStTipUsua, pStCodUsua, out dataOut);
+                this.com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out dataOut);
                 pDataOUT = dataOut;
             }
             catch (System.ServiceModel.FaultException exception)
@@ -381,7 +378,7 @@ namespace KNmFaPGeBD
         {
             try
             {
-                object[] dataIn = null;
+                object[] dataIn;
                 if (pDataIN is DBNull)
                 {
                     dataIn = new object[] { "" };
@@ -417,9 +414,7 @@ namespace KNmFaPGeBD
         {
             try
             {
-                object[] pDataIN2 = (object[])pDataIN;
-                int result = this.com.GenerarRMT(pDataIN2);
-                return result;
+                return this.com.GenerarRMT((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException exception)
             {
@@ -443,8 +438,7 @@ namespace KNmFaPGeBD
         {
             try
             {
-                object[] pDataIN2 = (object[])pDataIN;
-                this.com.AsignaEmpresa(pDataIN2);
+                this.com.AsignaEmpresa((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException exception)
             {
@@ -469,8 +463,7 @@ namespace KNmFaPGeBD
             try
             {
                 object[] dataOut;
-                object[] objArray3 = (object[])pDataIN;
-                int result = this.com.EjecutarSQL(objArray3, out dataOut, out pStError);
+                int result = this.com.EjecutarSQL((object[])pDataIN, out dataOut, out pStError);
                 pDataOUT = dataOut;
                 return result;
             }
@@ -480,12 +473,9 @@ namespace KNmFaPGeBD
             }
             catch (System.ServiceModel.CommunicationException)
             {
-                // The input is cast again here because the variable declared in the try is out of
-                // scope in this catch block.
                 this.InicializaServer();
                 object[] dataOut;
-                object[] objArray4 = (object[])pDataIN;
-                int result = this.com.EjecutarSQL(objArray4, out dataOut, out pStError);
+                int result = this.com.EjecutarSQL((object[])pDataIN, out dataOut, out pStError);
                 pDataOUT = dataOut;
                 return result;
             }
@@ -506,9 +496,8 @@ namespace KNmFaPGeBD
                 // The input is saved before the call so InicializaServer can repeat the login
                 // after a reconnect, even if this attempt fails.
                 this.g_data_in = p_data_in;
-                object[] pDataIN = (object[])p_data_in;
                 object[] dataOut;
-                int result = this.com.ProgramLogin(pDataIN, out dataOut, out p_txtError);
+                int result = this.com.ProgramLogin((object[])p_data_in, out dataOut, out p_txtError);
                 p_data_out = dataOut;
                 return result;
             }
