@@ -17,7 +17,7 @@ namespace KNmFaPGeBD
         /// Null until Set_Appserver runs; every call before that fails with a
         /// NullReferenceException, which the catch-all turns into a COMException.
         /// </summary>
-        private IKNmFaPGeWCF com = null;
+        private IKNmFaPGeWCF channel = null;
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
@@ -37,7 +37,7 @@ namespace KNmFaPGeBD
         {
             try
             {
-                object result = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object result = this.channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null result is sent back as DBNull so the COM client receives a variant it can
                 // test, not an empty reference.
                 return ((result == null) ? DBNull.Value : result);
@@ -51,7 +51,7 @@ namespace KNmFaPGeBD
                 // The retry sits outside the try, so a second failure goes to the COM caller as a
                 // raw .NET exception, not wrapped like the other errors.
                 this.InicializaServer();
-                object result = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object result = this.channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return ((result == null) ? DBNull.Value : result);
             }
             catch (System.TimeoutException exception)
@@ -80,7 +80,7 @@ namespace KNmFaPGeBD
                 {
                     dataArray = new object[] { "" };
                 }
-                return this.com.AS_DataRequest(ProviderName, dataArray);
+                return this.channel.AS_DataRequest(ProviderName, dataArray);
             }
             catch (System.ServiceModel.FaultException exception)
             {
@@ -89,7 +89,7 @@ namespace KNmFaPGeBD
             catch (System.ServiceModel.CommunicationException)
             {
                 this.InicializaServer();
-                return this.com.AS_DataRequest(ProviderName, dataArray);
+                return this.channel.AS_DataRequest(ProviderName, dataArray);
             }
             catch (System.TimeoutException exception)
             {
@@ -108,7 +108,7 @@ namespace KNmFaPGeBD
         {
             try
             {
-                this.com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
+                this.channel.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
             }
             catch (System.ServiceModel.FaultException exception)
             {
@@ -132,7 +132,7 @@ namespace KNmFaPGeBD
         {
             try
             {
-                return this.com.AS_GetParams(ProviderName, ref OwnerData);
+                return this.channel.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (System.ServiceModel.FaultException exception)
             {
@@ -141,7 +141,7 @@ namespace KNmFaPGeBD
             catch (System.ServiceModel.CommunicationException)
             {
                 this.InicializaServer();
-                return this.com.AS_GetParams(ProviderName, ref OwnerData);
+                return this.channel.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (System.TimeoutException exception)
             {
@@ -157,7 +157,7 @@ namespace KNmFaPGeBD
         {
             try
             {
-                return this.com.AS_GetProviderNames();
+                return this.channel.AS_GetProviderNames();
             }
             catch (System.ServiceModel.FaultException exception)
             {
@@ -166,7 +166,7 @@ namespace KNmFaPGeBD
             catch (System.ServiceModel.CommunicationException)
             {
                 this.InicializaServer();
-                return this.com.AS_GetProviderNames();
+                return this.channel.AS_GetProviderNames();
             }
             catch (System.TimeoutException exception)
             {
@@ -203,7 +203,7 @@ namespace KNmFaPGeBD
             }
             try
             {
-                object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref paramsArray, ref OwnerData);
+                object result = this.channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref paramsArray, ref OwnerData);
                 // Params is reset to an empty string after a successful call. The values the
                 // service returns by ref in paramsArray are not passed back to the caller.
                 Params = "";
@@ -216,7 +216,7 @@ namespace KNmFaPGeBD
             catch (System.ServiceModel.CommunicationException)
             {
                 this.InicializaServer();
-                object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref paramsArray, ref OwnerData);
+                object result = this.channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref paramsArray, ref OwnerData);
                 Params = "";
                 return result;
             }
@@ -225,7 +225,7 @@ namespace KNmFaPGeBD
                 // Unlike most other calls, a timeout here reconnects and retries instead of
                 // reporting the inactivity message.
                 this.InicializaServer();
-                object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref paramsArray, ref OwnerData);
+                object result = this.channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref paramsArray, ref OwnerData);
                 Params = "";
                 return result;
             }
@@ -239,7 +239,7 @@ namespace KNmFaPGeBD
         {
             try
             {
-                return this.com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return this.channel.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (System.ServiceModel.FaultException exception)
             {
@@ -248,7 +248,7 @@ namespace KNmFaPGeBD
             catch (System.ServiceModel.CommunicationException)
             {
                 this.InicializaServer();
-                return this.com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return this.channel.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (System.TimeoutException exception)
             {
@@ -270,7 +270,7 @@ namespace KNmFaPGeBD
         /// </summary>
         private void InicializaServer()
         {
-            ((System.ServiceModel.IClientChannel)this.com).Abort();
+            ((System.ServiceModel.IClientChannel)this.channel).Abort();
             this.Set_Appserver(this.g_valueA, this.g_valueB);
             // ProgramLogin returns 0 on communication or timeout errors, so a reconnect that fails
             // this way does not throw here. The retry that follows then runs on the new channel.
@@ -288,7 +288,7 @@ namespace KNmFaPGeBD
         {
             this.g_valueA = valueA;
             this.g_valueB = valueB;
-            this.com = new ServiceWrapper<IKNmFaPGeWCF>(valueA, valueB).Channel;
+            this.channel = new ServiceWrapper<IKNmFaPGeWCF>(valueA, valueB).Channel;
         }
 
         /// <summary>
@@ -302,7 +302,7 @@ namespace KNmFaPGeBD
         {
             try
             {
-                return this.com.BuscarFechaServidor();
+                return this.channel.BuscarFechaServidor();
             }
             catch (System.ServiceModel.FaultException exception)
             {
@@ -326,7 +326,7 @@ namespace KNmFaPGeBD
         {
             try
             {
-                this.com.ActualizarSalidas(pStCodProg);
+                this.channel.ActualizarSalidas(pStCodProg);
             }
             catch (System.ServiceModel.FaultException exception)
             {
@@ -353,7 +353,7 @@ namespace KNmFaPGeBD
                 object[] dataOut;
                 // A non-array argument fails the cast inside the try and is reported through the
                 // catch-all.
-                this.com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out dataOut);
+                this.channel.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out dataOut);
                 pDataOUT = dataOut;
             }
             catch (System.ServiceModel.FaultException exception)
@@ -388,7 +388,7 @@ namespace KNmFaPGeBD
                     dataIn = (object[])pDataIN;
                 }
                 object[] dataOut;
-                int result = this.com.Generic(dataIn, out dataOut);
+                int result = this.channel.Generic(dataIn, out dataOut);
                 pDataOUT = dataOut;
                 return result;
             }
@@ -414,7 +414,7 @@ namespace KNmFaPGeBD
         {
             try
             {
-                return this.com.GenerarRMT((object[])pDataIN);
+                return this.channel.GenerarRMT((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException exception)
             {
@@ -438,7 +438,7 @@ namespace KNmFaPGeBD
         {
             try
             {
-                this.com.AsignaEmpresa((object[])pDataIN);
+                this.channel.AsignaEmpresa((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException exception)
             {
@@ -463,7 +463,7 @@ namespace KNmFaPGeBD
             try
             {
                 object[] dataOut;
-                int result = this.com.EjecutarSQL((object[])pDataIN, out dataOut, out pStError);
+                int result = this.channel.EjecutarSQL((object[])pDataIN, out dataOut, out pStError);
                 pDataOUT = dataOut;
                 return result;
             }
@@ -475,7 +475,7 @@ namespace KNmFaPGeBD
             {
                 this.InicializaServer();
                 object[] dataOut;
-                int result = this.com.EjecutarSQL((object[])pDataIN, out dataOut, out pStError);
+                int result = this.channel.EjecutarSQL((object[])pDataIN, out dataOut, out pStError);
                 pDataOUT = dataOut;
                 return result;
             }
@@ -497,7 +497,7 @@ namespace KNmFaPGeBD
                 // after a reconnect, even if this attempt fails.
                 this.g_data_in = p_data_in;
                 object[] dataOut;
-                int result = this.com.ProgramLogin((object[])p_data_in, out dataOut, out p_txtError);
+                int result = this.channel.ProgramLogin((object[])p_data_in, out dataOut, out p_txtError);
                 p_data_out = dataOut;
                 return result;
             }
@@ -531,14 +531,14 @@ namespace KNmFaPGeBD
         /// </summary>
         public void Dispose()
         {
-            if (this.com != null)
+            if (this.channel != null)
             {
-                if (((System.ServiceModel.IClientChannel)this.com).State == System.ServiceModel.CommunicationState.Faulted)
+                if (((System.ServiceModel.IClientChannel)this.channel).State == System.ServiceModel.CommunicationState.Faulted)
                 {
-                    ((System.ServiceModel.IClientChannel)this.com).Abort();
+                    ((System.ServiceModel.IClientChannel)this.channel).Abort();
                     return;
                 }
-                ((System.ServiceModel.IClientChannel)this.com).Close();
+                ((System.ServiceModel.IClientChannel)this.channel).Close();
             }
         }
         #endregion

@@ -217,7 +217,7 @@ namespace KNmFaPGeBD.Tests
         /// </summary>
         private Task Pausar(KNmFaPGe bridge)
         {
-            IContextChannel canal = (IContextChannel)typeof(KNmFaPGe).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(bridge);
+            IContextChannel canal = (IContextChannel)typeof(KNmFaPGe).GetField("channel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(bridge);
             canal.OperationTimeout = TimeSpan.FromSeconds(1);
             this.servidor.Senal("STOP");
             return Task.Delay(3000).ContinueWith(tarea => this.servidor.Senal("CONT"));
